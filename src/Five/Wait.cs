@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public static class Wait
+{
+	public static WaitForSeconds For(float seconds)
+	{
+		return new WaitForSeconds(seconds);
+	}
+}

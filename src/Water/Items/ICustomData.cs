@@ -1,0 +1,7 @@
+namespace Water.Items
+{
+	public interface ICustomData
+	{
+		string GetCustomData();
+	}
+}
