@@ -99,7 +99,7 @@ namespace Water.Tests
 			var group = button.GetComponent<CanvasGroup>();
 			var albeza = AlbezaController.Instance;
 			var readyAd = albeza.rewardedAdUnitId;
-			albeza.rewardedAdUnitId = "not loaded";
+			albeza.rewardedAdUnitId = System.Guid.NewGuid().ToString();
 
 			Step(1, 0.25f);
 			Assert.False(group.interactable);
