@@ -97,7 +97,7 @@ for (int played = 0; played < levels && GameController.Instance != null; played+
 		Engine.Step(Frame);
 	Engine.Step(Frame);
 	Console.WriteLine($"== coins {PanelCoins.Instance.balanceText.text}, hints {PanelHints.Instance.balanceText.text}, in use: "
-		+ string.Join(", ", Enum.GetValues<Cosmetics.Type>().Select(t => t + " " + Cosmetics.GetUsedItem(t))));
+		+ string.Join(", ", Enum.GetValues<Cosmetics.Type>().Select(t => t + " " + (Cosmetics.GetUsedItem(t) == "" ? "none" : Cosmetics.GetUsedItem(t)))));
 }
 
 if (MainController.Instance != null)

@@ -37,7 +37,7 @@ namespace Albeza
 		protected override void Awake()
 		{
 			base.Awake();
-			if (SecurePrefs.GetLong(PrefsFirstLaunch) == 0)
+			if (!PlayerPrefs.HasKey(PrefsFirstLaunch))
 				SecurePrefs.SetLong(PrefsFirstLaunch, DateTime.UtcNow.Ticks);
 			IsReady = true;
 		}

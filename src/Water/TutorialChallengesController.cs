@@ -8,14 +8,9 @@ namespace Water
 	/// </summary>
 	public class TutorialChallengesController : SceneSingleton<TutorialChallengesController>
 	{
-		public UnityEvent onSkip = new UnityEvent();
-
 		/// <summary>
-		/// The Skip button.
+		/// Invoked by the tutorial's Skip button.
 		/// </summary>
-		public void Skip()
-		{
-			onSkip.Invoke();
-		}
+		public UnityEvent onSkip = new UnityEvent();
 	}
 }
