@@ -30,9 +30,12 @@ namespace UnityEngine
 			return Engine.Build(original.prefabType).gameObject;
 		}
 
+		/// <summary>
+		/// The components of type T on active objects.
+		/// </summary>
 		public static T[] FindObjectsOfType<T>() where T : Component
 		{
-			return Engine.objects.SelectMany(o => o.components).OfType<T>().ToArray();
+			return Engine.objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<T>().ToArray();
 		}
 
 		// As in the engine, a destroyed object compares equal to null.
