@@ -7,7 +7,7 @@ namespace Water.Flows.Views
 	/// The screen of a game mode. GameController calls Initialize when the level starts and
 	/// OnCompleted when the flow reports it completed.
 	/// </summary>
-	public class BaseFlowView : MonoBehaviour
+	public abstract class BaseFlowView : MonoBehaviour
 	{
 		public virtual void Initialize()
 		{
