@@ -196,8 +196,7 @@ namespace DG.Tweening
 		/// </summary>
 		public static void DOKill(this Component target)
 		{
-			if (DOTween.IsTweening(target))
-				DOTween.Runner.tweens.RemoveAll(t => t.Targets(target));
+			DOTween.Runner.tweens.RemoveAll(t => t.Targets(target));
 		}
 
 		public static T SetEase<T>(this T tween, Ease ease) where T : Tween
