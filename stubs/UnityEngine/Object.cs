@@ -114,7 +114,7 @@ namespace UnityEngine
 			for (int i = 0; i < subtree.Count; i++)
 			{
 				if (subtree[i].activeInHierarchy != before[i])
-					subtree[i].Broadcast(value ? "OnEnable" : "OnDisable");
+					subtree[i].SendMessage(value ? "OnEnable" : "OnDisable", null);
 			}
 		}
 
@@ -164,8 +164,8 @@ namespace UnityEngine
 			foreach (var child in transform.children.ToList())
 				child.gameObject.DestroyObject();
 			if (activeInHierarchy)
-				Broadcast("OnDisable");
-			Broadcast("OnDestroy");
+				SendMessage("OnDisable", null);
+			SendMessage("OnDestroy", null);
 			destroyed = true;
 			components.ForEach(c => c.destroyed = true);
 			transform.parent = null;
@@ -175,12 +175,6 @@ namespace UnityEngine
 		private IEnumerable<GameObject> Subtree()
 		{
 			return new[] { this }.Concat(transform.children.SelectMany(c => c.gameObject.Subtree()));
-		}
-
-		private void Broadcast(string message)
-		{
-			foreach (var behaviour in components.OfType<MonoBehaviour>().ToList())
-				Engine.Send(behaviour, message);
 		}
 	}
 
