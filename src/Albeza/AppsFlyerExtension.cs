@@ -510,9 +510,8 @@ namespace Albeza
             AddParam(d, "param_8", config.paramHardCurrencySpent());
             AddParam(d, "credits_remaining", config.paramCreditsRemaining(virtualCurrencyName));
             AddParam(d, "af_virtual_currency_name", virtualCurrencyName);
-            
-            // Only writes to the debug log; nothing is sent to AppsFlyer from this overload.
-            LogEvent("af_purchase", d);
+
+            TrackEvent("af_purchase", d);
         }
 
         /// <summary>

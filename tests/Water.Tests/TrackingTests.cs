@@ -100,7 +100,7 @@ namespace Water.Tests
 		}
 
 		[Fact]
-		public void AppsFlyerPurchase_IsValidatedWithTheReceipt_AndNotSentAsAnEvent()
+		public void AppsFlyerPurchase_WithAReceipt_IsValidated_AndWithoutOne_IsSentAsAnEvent()
 		{
 			AppsFlyerExtension.TrackIAP("key", "purchase-data", "signature", "hints5", "1.99", "1", "USD", "order-1", DDNAExtension.TxHints);
 
@@ -111,6 +111,9 @@ namespace Water.Tests
 			Assert.Equal("order-1", values.GetProperty("af_order_id").GetString());
 			Assert.Equal("0", values.GetProperty("credits_remaining").GetString());
 			Assert.Empty(Lines("AppsFlyer trackRichEvent af_purchase"));
+
+			AppsFlyerExtension.TrackIAP("hints5", "1.99", "1", "USD", "order-2", DDNAExtension.TxHints);
+			Assert.Equal("order-2", LastJson("AppsFlyer trackRichEvent af_purchase").GetProperty("af_order_id").GetString());
 		}
 	}
 }
