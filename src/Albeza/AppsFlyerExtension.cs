@@ -70,7 +70,7 @@ namespace Albeza
 		{
 			AppsFlyerExtension.config = config;
 
-			Singleton<AlbezaController>.Instance.StartCoroutine(PlaytimeCoroutine());
+			AlbezaController.Instance.StartCoroutine(PlaytimeCoroutine());
 		}
 
 		/// <summary>
@@ -588,7 +588,7 @@ namespace Albeza
 		/// </summary>
 		private static void LogEvent(string eventName, Dictionary<string, string> p)
 		{
-			if (Singleton<AlbezaController>.Instance.verboseLog)
+			if (AlbezaController.Instance.verboseLog)
 			{
 				Debug.Log("AppsFlyer.trackRichEvent " + eventName);
 				StringBuilder logStr = new StringBuilder();

@@ -37,7 +37,7 @@ namespace Water
 				// Subtracting keeps the leftover time, so checks stay on the 0.5 s cadence even
 				// when frame times vary.
 				rewardedAdCheckerCounter -= rewardedAdCheckerInterval;
-				button.interactable = Singleton<AlbezaController>.Instance.IsRewardedAdAvailable || forceEnabled;
+				button.interactable = AlbezaController.Instance.IsRewardedAdAvailable || forceEnabled;
 				canvasGroup.interactable = button.interactable;
 				canvasGroup.alpha = canvasGroup.interactable ? 1 : 0.35f;
 			}

@@ -276,9 +276,9 @@ namespace Water
 		/// </summary>
 		private static void RecordEvent<T>(T gameEvent) where T : GameEvent<T>
 		{
-			DeltaDNA.DDNA.Instance.RecordEvent(gameEvent);
+			DDNA.Instance.RecordEvent(gameEvent);
 			if (AlbezaController.Instance.verboseLog)
-				UnityEngine.Debug.Log("DDNA RecordEvent: " + gameEvent.Name + (gameEvent.parameters != null ? "\n" + DeltaDNA.MiniJSON.Json.Serialize(gameEvent.parameters.AsDictionary()) : string.Empty));
+				Debug.Log("DDNA RecordEvent: " + gameEvent.Name + (gameEvent.parameters != null ? "\n" + DeltaDNA.MiniJSON.Json.Serialize(gameEvent.parameters.AsDictionary()) : string.Empty));
 		}
 	}
 }

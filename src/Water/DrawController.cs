@@ -25,7 +25,7 @@ namespace Water
 		/// </summary>
 		private void Update()
 		{
-			if (!Singleton<AlbezaController>.Instance.IsInputEnabled || LevelController.Instance.IsSimulated)
+			if (!AlbezaController.Instance.IsInputEnabled || LevelController.Instance.IsSimulated)
 				return;
 
 			if (Input.GetMouseButton(0))

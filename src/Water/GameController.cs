@@ -58,7 +58,7 @@ namespace Water
 		private void Start()
 		{
 			PanelFade.Hide();
-			Singleton<AlbezaController>.Instance.EnableInput();
+			AlbezaController.Instance.EnableInput();
 
 			Flow = (BaseFlow)Activator.CreateInstance(Type.GetType(typeof(BaseFlow).Namespace + "." + CurrentGameClass));
 			Flow.OnInitialized();

@@ -35,7 +35,7 @@ namespace Water.Flows
         public override void OnInitialized()
         {
             base.OnInitialized();
-            Singleton<AppController>.Instance.LogPlayChallengeEvent();
+            AppController.Instance.LogPlayChallengeEvent();
         }
 
         /// <summary>
@@ -82,7 +82,7 @@ namespace Water.Flows
                     {
                         lastGlassesVolume[i] = glasses[i].Volume;
                         isGlassVolumeChanged = true;
-                        SceneSingleton<GameController>.Instance.TryToResetSimulationTimer();
+                        GameController.Instance.TryToResetSimulationTimer();
                     }
                 }
                 isAllPipeEmpty = true;
@@ -91,7 +91,7 @@ namespace Water.Flows
                     if (pipes[i].waterCount > 0)
                     {
                         isAllPipeEmpty = false;
-                        SceneSingleton<GameController>.Instance.TryToResetSimulationTimer();
+                        GameController.Instance.TryToResetSimulationTimer();
                     }
                 }
                 // A glass whose rigidbody is not simulated fails the level at once. Otherwise

@@ -76,7 +76,7 @@ namespace Water.Flows.Views
             panelGame.gameObject.SetActive(true);
             panelResult.gameObject.SetActive(false);
 
-            levelText.text = resultLevelText.text = Localization.GetText("level_title", new System.Collections.Generic.Dictionary<string, string>()
+            levelText.text = resultLevelText.text = Localization.GetText("level_title", new Dictionary<string, string>()
             {
                 { "0", GameController.Instance.CurrentLevel.ToString() }
             });
@@ -238,7 +238,7 @@ namespace Water.Flows.Views
 
             // User properties are sent at most once per app session, since the flag is static and
             // set only when the tracker is ready.
-            if (!isUserPropertiesInitialized && Albeza.Tracker.IsReady)
+            if (!isUserPropertiesInitialized && Tracker.IsReady)
             {
                 Tracker.Instance.UpdateUserProperties();
                 isUserPropertiesInitialized = true;
@@ -338,7 +338,7 @@ namespace Water.Flows.Views
 
             // delay
             yield return Wait.For(0.1f);
-            Five.AudioManager.Instance.Play(soundComplete);
+            AudioManager.Instance.Play(soundComplete);
 
             yield return Wait.For(0.9f);
             panelRewardTitle.DOScale(1f, 0.3f).SetEase(Ease.OutBack);
@@ -397,7 +397,7 @@ namespace Water.Flows.Views
                 StringBuilder builder = new StringBuilder();
                 // Clamped at zero so the countdown never shows negative values in the frame where
                 // the day has just passed. Example: 3,725 seconds left becomes 01:02:05.
-                long tickInSec = System.Convert.ToInt64(Mathf.Max(0f, (float)(durationRequired - duration)));
+                long tickInSec = Convert.ToInt64(Mathf.Max(0f, (float)(durationRequired - duration)));
                 long hour = tickInSec / 3600;
                 long minute = (tickInSec % 3600) / 60;
                 long second = tickInSec % 60;

@@ -72,11 +72,11 @@ namespace Water.Flows.Views {
             panelGame.gameObject.SetActive(true);
             panelResult.gameObject.SetActive(false);
 
-            levelText.text = resultLevelText.text = Localization.GetText("level_title", new Dictionary<string, string> { { "0", SceneSingleton<GameController>.Instance.CurrentLevel.ToString() } });
+            levelText.text = resultLevelText.text = Localization.GetText("level_title", new Dictionary<string, string> { { "0", GameController.Instance.CurrentLevel.ToString() } });
             // The hand tutorial appears from the third attempt (after two retries), unless the
             // hint-on-retry flow is active, and only up to the level number in the remote
             // "hint"/"hand" setting.
-            tutorialHandHint.gameObject.SetActive(retryCount >= 2 && !GameController.showHintOnRetry && !(SceneSingleton<GameController>.Instance.CurrentLevel > RemoteVars.Get<int>("hint", "hand")));
+            tutorialHandHint.gameObject.SetActive(retryCount >= 2 && !GameController.showHintOnRetry && !(GameController.Instance.CurrentLevel > RemoteVars.Get<int>("hint", "hand")));
 
             buttonHint.gameObject.SetActive(true);
             UpdateButtonHint();
@@ -87,7 +87,7 @@ namespace Water.Flows.Views {
             // Rewards by level: levels 1 to 13 give 25 coins (rewardType 0). Level 14 gives the
             // grand prize (rewardType 2) with reward left at 0. Levels outside 1 to 14 also keep 0
             // coins.
-            long lld = SceneSingleton<GameController>.Instance.CurrentLevel;
+            long lld = GameController.Instance.CurrentLevel;
             if(lld >= 1 && lld <= 14L) {
                 switch(lld - 1) {
                     case 0:
@@ -138,7 +138,7 @@ namespace Water.Flows.Views {
         }
 
         void Update() {
-            if(SceneSingleton<GameController>.Instance.IsCompleted) {
+            if(GameController.Instance.IsCompleted) {
                 return;
             }
 
@@ -147,16 +147,16 @@ namespace Water.Flows.Views {
                 buttonHint.transform.DOKill();
             }
 
-            long currentHints = Singleton<AppController>.Instance.Hints;
+            long currentHints = AppController.Instance.Hints;
             if(lastHints != currentHints) {
                 hintQuantityText.text = currentHints.ToString();
                 lastHints = currentHints;
             }
             UpdateButtonHint();
 
-            if(SceneSingleton<GameController>.Instance.TimeRemaining <= SceneSingleton<GameController>.Instance.SimulationMinResetDuration && SceneSingleton<LevelController>.Instance.IsSimulated && !SceneSingleton<LevelController>.Instance.IsFinished) {
+            if(GameController.Instance.TimeRemaining <= GameController.Instance.SimulationMinResetDuration && LevelController.Instance.IsSimulated && !LevelController.Instance.IsFinished) {
                 panelTimer.gameObject.SetActive(true);
-                panelTimerText.text = Mathf.CeilToInt(SceneSingleton<GameController>.Instance.TimeRemaining).ToString();
+                panelTimerText.text = Mathf.CeilToInt(GameController.Instance.TimeRemaining).ToString();
             }
             else {
                 panelTimer.gameObject.SetActive(false);
@@ -164,7 +164,7 @@ namespace Water.Flows.Views {
 
             // Idle time counts only while no hint is shown and the hand tutorial is hidden; any
             // press resets it in the block above.
-            if(!SceneSingleton<DrawController>.Instance.IsHintShown && !SceneSingleton<GameController>.Instance.IsCompleted && !tutorialHandHint.gameObject.activeSelf) {
+            if(!DrawController.Instance.IsHintShown && !GameController.Instance.IsCompleted && !tutorialHandHint.gameObject.activeSelf) {
                 playerIdleDuration += Time.deltaTime;
 
                 if(playerIdleDuration > 10f) {
@@ -191,7 +191,7 @@ namespace Water.Flows.Views {
                 return;
             }
 
-            bool hasHints  = Singleton<AppController>.Instance.Hints > 0;
+            bool hasHints  = AppController.Instance.Hints > 0;
             // Exactly one hint option shows: owned hints first, then buying with coins when remote
             // mode is 0, otherwise a video ad.
             bool canBuy    = RemoteVars.Get<int>("hint", "mode") == 0 && !hasHints;
@@ -228,7 +228,7 @@ namespace Water.Flows.Views {
             
             // At or past the event's target level there is no next level, so only the OK button is
             // offered.
-            if(SceneSingleton<GameController>.Instance.CurrentLevel >= evt.targetValue) {
+            if(GameController.Instance.CurrentLevel >= evt.targetValue) {
                 buttonOk.gameObject        .SetActive(true);
                 buttonNextLevel.gameObject .SetActive(false);
                 return buttonOk;
@@ -250,22 +250,22 @@ namespace Water.Flows.Views {
 
         IEnumerator ResultCoroutine() {
             // Make sure the user can't close the result panel
-            Singleton<AlbezaController>.Instance.DisableInput();
+            AlbezaController.Instance.DisableInput();
 
             // Update user props if ready.
             if(!isUserPropertiesInitialized && Tracker.IsReady) {
-                Singleton<Tracker>.Instance.UpdateUserProperties();
+                Tracker.Instance.UpdateUserProperties();
                 isUserPropertiesInitialized = true;
             }
 
-            long currentLevel = SceneSingleton<GameController>.Instance.CurrentLevel;
+            long currentLevel = GameController.Instance.CurrentLevel;
             EventItem evt = Events.GetEvent(eventId);
             // Progress and the timestamp are written before any animation, so the daily wait
             // starts from the moment of the win even if the player leaves the screen early.
             evt.IncrementProgress("level", 1f, true);
             evt.SetProgressLong("timestamp", DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond, false);
 
-            Singleton<AlbezaController>.Instance.DisableInput();
+            AlbezaController.Instance.DisableInput();
 
             yield return Wait.For(2f);
 
@@ -274,10 +274,10 @@ namespace Water.Flows.Views {
 
             PanelFade.Show(delegate () {
                 isPanelFadeDone = true;
-                SceneSingleton<DrawController>.Instance.ClearHints();
-                if(!string.IsNullOrEmpty(SceneSingleton<LevelController>.Instance.ThumbnailPrefix)) {
+                DrawController.Instance.ClearHints();
+                if(!string.IsNullOrEmpty(LevelController.Instance.ThumbnailPrefix)) {
                     ThumbnailCapturer.Instance.Capture(delegate (Texture2D texture) {
-                        Singleton<AppController>.Instance.SaveLevelPreview(currentLevel, texture, SceneSingleton<LevelController>.Instance.ThumbnailPrefix);
+                        AppController.Instance.SaveLevelPreview(currentLevel, texture, LevelController.Instance.ThumbnailPrefix);
                         isCaptureDone = true;
                     });
                 }
@@ -297,11 +297,11 @@ namespace Water.Flows.Views {
             panelGame.gameObject    .SetActive(false);
             panelResult.gameObject  .SetActive(true);
 
-            Singleton<AppController>.Instance.ClearSpawnedObjects();
-            SceneSingleton<DrawController>.Instance.ClearLines();
+            AppController.Instance.ClearSpawnedObjects();
+            DrawController.Instance.ClearLines();
             // The level is hidden only after capture, otherwise the thumbnail would be taken of an
             // empty scene.
-            SceneSingleton<LevelController>.Instance.gameObject.SetActive(false);
+            LevelController.Instance.gameObject.SetActive(false);
 
             RectTransform resultButton = DetermineResultButtons();
 
@@ -330,14 +330,14 @@ namespace Water.Flows.Views {
             ribbonCompleted.transform.localScale = Vector2.one * 3f;
             ribbonCompleted.transform.DOScale(startScale, 0.3f).SetEase(Ease.InQuad).OnComplete(delegate {
                 confetti.SetActive(true);
-                Singleton<AlbezaController>.Instance.TriggerTaptic(2f);
+                AlbezaController.Instance.TriggerTaptic(2f);
             });
 
             ribbonCompleted.DOFade(1f, 0.2f);
 
             yield return Wait.For(0.1f);
 
-            Singleton<AudioManager>.Instance.Play(soundComplete);
+            AudioManager.Instance.Play(soundComplete);
 
             yield return Wait.For(0.9f);
 
@@ -348,7 +348,7 @@ namespace Water.Flows.Views {
             // at the same moment, so the player cannot close the screen before claiming.
             panelReward.DOScale(1f, 0.3f).SetEase(Ease.OutBack).OnComplete(delegate {
                 ClaimReward();
-                Singleton<AlbezaController>.Instance.EnableInput();
+                AlbezaController.Instance.EnableInput();
             });
 
             yield return Wait.For(0.5f);
@@ -417,7 +417,7 @@ namespace Water.Flows.Views {
 
         public void ShowHint() {
             // A second hint on the same attempt is refused, unless remote skip mode is 2.
-            if(SceneSingleton<DrawController>.Instance.IsHintShown && RemoteVars.Get<int>("skip", "mode") != 2) {
+            if(DrawController.Instance.IsHintShown && RemoteVars.Get<int>("skip", "mode") != 2) {
                 MNPopup popUp = new MNPopup(Localization.GetText("hint"), Localization.GetText("no_hint"));
                 popUp.AddAction(Localization.GetText("ok"), () => { });
                 popUp.Show();
@@ -426,28 +426,28 @@ namespace Water.Flows.Views {
 
             // Hints need the level's metadata; without it an error is shown and nothing is
             // charged.
-            if(SceneSingleton<LevelController>.Instance.Metadata != null) {
-                if(Singleton<AppController>.Instance.Hints > 0L) {
-                    Singleton<AppController>.Instance.AddHints(-1L, SceneSingleton<GameController>.Instance.CurrentGameClass);
+            if(LevelController.Instance.Metadata != null) {
+                if(AppController.Instance.Hints > 0L) {
+                    AppController.Instance.AddHints(-1L, GameController.Instance.CurrentGameClass);
                     ShowHintInternal(0);
                 }
                 else if(RemoteVars.Get<int>("hint", "mode") == 0) {
                     // The price is read when the hint is used, and the same value is logged.
                     int price = RemoteVars.Get<int>("hint", "price");
-                    if(Singleton<AppController>.Instance.Coins >= price) {
-                        Singleton<AppController>.Instance.AddCoins(-price, "hint", "hint");
+                    if(AppController.Instance.Coins >= price) {
+                        AppController.Instance.AddCoins(-price, "hint", "hint");
                         ShowHintInternal(price);
                     }
                     else {
                         // Too few coins opens the shop and shows no hint.
-                        Singleton<AppController>.Instance.OpenShop();
+                        AppController.Instance.OpenShop();
                     }
                 }
                 else {
                     // Counts the ad offer before showing it; the watch counter goes up only in the
                     // success callback.
                     SecurePrefs.AddLong("tracker_hint_push", 1L);
-                    Singleton<AppController>.Instance.ShowRewardedAd(delegate {
+                    AppController.Instance.ShowRewardedAd(delegate {
                         ShowHintInternal(0);
                         SecurePrefs.AddLong("tracker_hint_watch", 1L);
                     }, "game");
@@ -462,29 +462,29 @@ namespace Water.Flows.Views {
 
         void ShowHintInternal(int price) {
             LogHintEvent(price);
-            SceneSingleton<DrawController>.Instance.Hint();
+            DrawController.Instance.Hint();
 
             tutorialHandHint.gameObject.SetActive(false);
         }
 
         void LogHintEvent(int price) {
-            Singleton<Tracker>.Instance.Log("player.useHint", new Dictionary<string, object>[]
+            Tracker.Instance.Log("player.useHint", new Dictionary<string, object>[]
                 {
                     Tracker.PayloadBasic(),
                     AppController.PayloadHint(price)
                 });
 
-            DDNAExtension.TrackHintUsed(SceneSingleton<GameController>.Instance.LevelID, SceneSingleton<GameController>.Instance.LevelID, SceneSingleton<GameController>.Instance.CurrentGameClass);
+            DDNAExtension.TrackHintUsed(GameController.Instance.LevelID, GameController.Instance.LevelID, GameController.Instance.CurrentGameClass);
         }
 
         void ClaimReward() {
             if(rewardType == 0) {
-                Singleton<AppController>.Instance.AddCoins(reward, eventId);
-                Singleton<CurrencyEffectController>.Instance.SpawnCoins(reward, panelReward.transform.position, PanelCoins.Instance);
+                AppController.Instance.AddCoins(reward, eventId);
+                CurrencyEffectController.Instance.SpawnCoins(reward, panelReward.transform.position, PanelCoins.Instance);
             }
             else if(rewardType == 1) {
-                Singleton<AppController>.Instance.AddHints(reward, eventId);
-                Singleton<CurrencyEffectController>.Instance.SpawnHints(reward, panelReward.transform.position, PanelHints.Instance);
+                AppController.Instance.AddHints(reward, eventId);
+                CurrencyEffectController.Instance.SpawnHints(reward, panelReward.transform.position, PanelHints.Instance);
             }
             else if(rewardType == 2) {
                 // The grand prize unlocks and equips a matching glass, water and pencil.
@@ -499,7 +499,7 @@ namespace Water.Flows.Views {
             }
 
             // Saves right after granting so the reward persists even if the app closes.
-            Singleton<AlbezaController>.Instance.SaveProgress();
+            AlbezaController.Instance.SaveProgress();
         }
 
         public override void Retry() {
@@ -510,22 +510,22 @@ namespace Water.Flows.Views {
         }
 
         void ForceNextLevel() {
-            Singleton<AlbezaController>.Instance.DisableInput();
+            AlbezaController.Instance.DisableInput();
             ResetRetryCounter();
             // Past the event target the player goes home instead of loading another level.
-            if(SceneSingleton<GameController>.Instance.CurrentLevel >= Events.GetEvent(eventId).targetValue) {
+            if(GameController.Instance.CurrentLevel >= Events.GetEvent(eventId).targetValue) {
                 Home();
             }
             else {
-                Singleton<AppController>.Instance.ShowInterstitialAd();
+                AppController.Instance.ShowInterstitialAd();
                 PanelFade.Show(delegate {
-                    Singleton<AlbezaController>.Instance.EnableInput();
-                    Singleton<AppController>.Instance.ClearSpawnedObjects();
+                    AlbezaController.Instance.EnableInput();
+                    AppController.Instance.ClearSpawnedObjects();
                     // The new level is loaded under the fade: the old Game scene is unloaded and
                     // the next level number is set before loading again.
                     GameController.showHintOnRetry = false;
                     SceneManager.UnloadSceneAsync("Game");
-                    GameController.SetGameInfo(SceneSingleton<GameController>.Instance.CurrentGameClass, SceneSingleton<GameController>.Instance.CurrentLevel + 1L);
+                    GameController.SetGameInfo(GameController.Instance.CurrentGameClass, GameController.Instance.CurrentLevel + 1L);
                     SceneManager.LoadScene("Game", LoadSceneMode.Additive);
                 });
             }
@@ -539,7 +539,7 @@ namespace Water.Flows.Views {
             if(timeStampNewEvent < duration) {
                 // During the daily wait the next level costs a rewarded ad; without the ad nothing
                 // changes.
-                Singleton<AppController>.Instance.ShowRewardedAd(delegate {
+                AppController.Instance.ShowRewardedAd(delegate {
                     // Force reset & next. Ignore the timestamp check result
                     ev.SetProgressLong("timestamp", 0L, false);
                     ForceNextLevel();
@@ -551,7 +551,7 @@ namespace Water.Flows.Views {
         }
 
         public void Shop() {
-            Singleton<AppController>.Instance.OpenShop();
+            AppController.Instance.OpenShop();
         }
     }
 }

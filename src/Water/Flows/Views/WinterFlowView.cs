@@ -220,11 +220,11 @@ namespace Water.Flows.Views
         /// </summary>
         private IEnumerator ResultCoroutine()
         {
-            Singleton<AlbezaController>.Instance.DisableInput();
+            AlbezaController.Instance.DisableInput();
 
             if (!isUserPropertiesInitialized && Tracker.IsReady)
             {
-                Singleton<Tracker>.Instance.UpdateUserProperties();
+                Tracker.Instance.UpdateUserProperties();
                 isUserPropertiesInitialized = true;
             }
 
@@ -232,11 +232,11 @@ namespace Water.Flows.Views
             // Progress is counted here, when the level completes, not when the reward is claimed.
             Events.GetEvent(eventId).IncrementProgress("level", 1f, true);
 
-            Singleton<AlbezaController>.Instance.DisableInput();
+            AlbezaController.Instance.DisableInput();
 
             yield return Wait.For(2f);
 
-            Singleton<AlbezaController>.Instance.EnableInput();
+            AlbezaController.Instance.EnableInput();
 
             bool isPanelFadeDone = false;
             bool isCaptureDone = false;
@@ -315,13 +315,13 @@ namespace Water.Flows.Views
             ribbonCompleted.transform.DOScale(startScale, 0.3f).SetEase(Ease.InQuad).OnComplete(() =>
             {
                 confetti.SetActive(true);
-                Singleton<AlbezaController>.Instance.TriggerTaptic(2);
+                AlbezaController.Instance.TriggerTaptic(2);
             });
             ribbonCompleted.DOFade(1f, 0.2f);
 
             yield return Wait.For(0.1f);
 
-            Singleton<AudioManager>.Instance.Play(soundComplete);
+            AudioManager.Instance.Play(soundComplete);
 
             yield return Wait.For(0.9f);
 
@@ -420,7 +420,7 @@ namespace Water.Flows.Views
 
         private void LogHintEvent(int price)
         {
-            Singleton<Tracker>.Instance.Log("player.useHint", new Dictionary<string, object>[] { Tracker.PayloadBasic(), AppController.PayloadHint(price) });
+            Tracker.Instance.Log("player.useHint", new Dictionary<string, object>[] { Tracker.PayloadBasic(), AppController.PayloadHint(price) });
         }
 
         private IEnumerator ShowTutorialChallenges()
@@ -444,7 +444,7 @@ namespace Water.Flows.Views
         /// </summary>
         public IEnumerator NextLevelCoroutine()
         {
-            Singleton<AlbezaController>.Instance.DisableInput();
+            AlbezaController.Instance.DisableInput();
 
             if (rewardType == 0)
             {
@@ -459,7 +459,7 @@ namespace Water.Flows.Views
 
             // Progress is saved right after the reward is granted and before the 1.5 s wait, so
             // leaving during the wait keeps the reward.
-            Singleton<AlbezaController>.Instance.SaveProgress();
+            AlbezaController.Instance.SaveProgress();
 
             yield return Wait.For(1.5f);
 
@@ -480,7 +480,7 @@ namespace Water.Flows.Views
             {
                 // Input is turned back on inside the fade callback. On the Home path it is not
                 // re-enabled here.
-                Singleton<AlbezaController>.Instance.EnableInput();
+                AlbezaController.Instance.EnableInput();
                 AppController.Instance.ClearSpawnedObjects();
                 GameController.showHintOnRetry = false;
                 // The Game scene is unloaded before it is loaded again additively, so two copies
