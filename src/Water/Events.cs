@@ -191,32 +191,32 @@ namespace Water
         /// </summary>
         public static float IncrementProgress(string id, string variableName, float progress, bool isMainProgress)
         {
-            EventItem newEvent;
-            if (eventsDict.TryGetValue(id, out newEvent))
-                return newEvent.IncrementProgress(variableName, progress, isMainProgress);
+            EventItem eventItem;
+            if (eventsDict.TryGetValue(id, out eventItem))
+                return eventItem.IncrementProgress(variableName, progress, isMainProgress);
             return 0;
         }
 
         public static float GetProgress(string id, string variableName)
         {
-            EventItem newEvent;
-            if (eventsDict.TryGetValue(id, out newEvent))
-                return newEvent.GetProgress(variableName);
+            EventItem eventItem;
+            if (eventsDict.TryGetValue(id, out eventItem))
+                return eventItem.GetProgress(variableName);
             return 0;
         }
 
         public static void CompleteEvent(string id)
         {
-            EventItem newEvent;
-            if (eventsDict.TryGetValue(id, out newEvent))
-                newEvent.Complete();
+            EventItem eventItem;
+            if (eventsDict.TryGetValue(id, out eventItem))
+                eventItem.Complete();
         }
 
         public static bool IsCompleted(string id)
         {
-            EventItem newEvent;
-            if (eventsDict.TryGetValue(id, out newEvent))
-                return newEvent.IsCompleted();
+            EventItem eventItem;
+            if (eventsDict.TryGetValue(id, out eventItem))
+                return eventItem.IsCompleted();
             return false;
         }
 
@@ -225,9 +225,9 @@ namespace Water
         /// </summary>
         public static EventItem GetEvent(string id)
         {
-            EventItem newEvent;
-            if (eventsDict.TryGetValue(id, out newEvent))
-                return newEvent;
+            EventItem eventItem;
+            if (eventsDict.TryGetValue(id, out eventItem))
+                return eventItem;
             return allEvents[0];
         }
     }

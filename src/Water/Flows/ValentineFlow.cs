@@ -69,13 +69,13 @@ namespace Water.Flows
         {
             if (glasses.Count > 0)
             {
-                var doneCount = 0;
+                var openGlassCount = 0;
                 var isCompleted = true;
                 isGlassVolumeChanged = false;
                 for (int i = 0; i < glasses.Count; i++)
                 {
                     if (glasses[i].rb.simulated)
-                        doneCount++;
+                        openGlassCount++;
                     if (!glasses[i].IsSmiling)
                         isCompleted = false;
                     if (lastGlassesVolume[i] != glasses[i].Volume)
@@ -97,7 +97,7 @@ namespace Water.Flows
                 // A glass whose rigidbody is not simulated fails the level at once. Otherwise
                 // failure waits until no drops remain and every pipe is empty, so late water can
                 // still make a glass smile.
-                if (doneCount == glasses.Count)
+                if (openGlassCount == glasses.Count)
                 {
                     if (isCompleted)
                     {

@@ -161,14 +161,14 @@ namespace Water.Flows.Views
                 // stays idle.
                 if (playerIdleDuration > 10f)
                 {
-                    Transform t = buttonHint.transform;
+                    Transform buttonHintTransform = buttonHint.transform;
                     // Skipping while a tween is active keeps wiggles from stacking on the same
                     // transform.
-                    if (!DOTween.IsTweening(t.transform))
+                    if (!DOTween.IsTweening(buttonHintTransform))
                     {
                         Sequence seq = DOTween.Sequence();
-                        seq.Append(t.DOPunchRotation(Vector3.forward * -10, 0.1f, 10, 1));
-                        seq.Append(t.DOPunchRotation(Vector3.forward * 10, 0.1f, 10, 1));
+                        seq.Append(buttonHintTransform.DOPunchRotation(Vector3.forward * -10, 0.1f, 10, 1));
+                        seq.Append(buttonHintTransform.DOPunchRotation(Vector3.forward * 10, 0.1f, 10, 1));
                         seq.Play();
                         playerIdleDuration -= 3;
                     }
@@ -202,10 +202,10 @@ namespace Water.Flows.Views
             // Non-final levels show either the waiting timer panel or the next-level button, never
             // both; the final level shows only the OK button.
             int dayInSeconds = 86400;
-            // Ticks are 100 ns units, so dividing by 10,000,000 gives whole seconds; the stored
+            // Ticks are 100 ns units, so dividing by TicksPerSecond gives whole seconds; the stored
             // "timestamp" is in the same unit. Example: 86,399 seconds since the last completion
             // still counts as under a day.
-            long elapsed = (DateTime.UtcNow.Ticks / 10000000) - Events.GetEvent(eventId).GetProgressLong("timestamp");
+            long elapsed = (DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond) - Events.GetEvent(eventId).GetProgressLong("timestamp");
 
             EventItem item = Events.GetEvent(eventId);
             if (GameController.Instance.CurrentLevel >= item.targetValue)
@@ -252,7 +252,7 @@ namespace Water.Flows.Views
             // Stamping the completion time here starts the 24-hour lock that
             // DetermineResultButtons, the timer panel and NextLevel all measure against, so it
             // must run before DetermineResultButtons.
-            evt.SetProgressLong("timestamp", (DateTime.UtcNow.Ticks / 10000000), false);
+            evt.SetProgressLong("timestamp", (DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond), false);
 
             // sleep
             AlbezaController.Instance.DisableInput();
@@ -290,7 +290,7 @@ namespace Water.Flows.Views
                 yield return null;
             }
 
-            PanelFade.Hide(null);
+            PanelFade.Hide();
 
             // init panels
             panelGame.gameObject.SetActive(false);
@@ -387,8 +387,8 @@ namespace Water.Flows.Views
             // next-level button and the loop ends on the following frame.
             while (panelNextLevel.gameObject.activeInHierarchy)
             {
-                long duration = (DateTime.UtcNow.Ticks / 10000000) - evt.GetProgressLong("timestamp");
-                if (duration >= durationRequired)
+                long elapsed = (DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond) - evt.GetProgressLong("timestamp");
+                if (elapsed >= durationRequired)
                 {
                     panelNextLevel.gameObject.SetActive(false);
                     buttonNextLevel.gameObject.SetActive(true);
@@ -397,10 +397,10 @@ namespace Water.Flows.Views
                 StringBuilder builder = new StringBuilder();
                 // Clamped at zero so the countdown never shows negative values in the frame where
                 // the day has just passed. Example: 3,725 seconds left becomes 01:02:05.
-                long tickInSec = Convert.ToInt64(Mathf.Max(0f, (float)(durationRequired - duration)));
-                long hour = tickInSec / 3600;
-                long minute = (tickInSec % 3600) / 60;
-                long second = tickInSec % 60;
+                long secondsLeft = Convert.ToInt64(Mathf.Max(0f, durationRequired - elapsed));
+                long hour = secondsLeft / 3600;
+                long minute = (secondsLeft % 3600) / 60;
+                long second = secondsLeft % 60;
                 if (hour < 10)
                 {
                     builder.Append("0");
@@ -557,7 +557,7 @@ namespace Water.Flows.Views
         {
             EventItem ev = Events.GetEvent(eventId);
             int dayInSeconds = 24 * 3600;
-            long elapsed = (DateTime.UtcNow.Ticks / 10000000) - ev.GetProgressLong("timestamp");
+            long elapsed = (DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond) - ev.GetProgressLong("timestamp");
 
             // Before a full day has passed the player must watch a rewarded ad to skip the wait;
             // the level only advances in the ad's success callback.

@@ -87,9 +87,9 @@ namespace Water.Flows.Views {
             // Rewards by level: levels 1 to 13 give 25 coins (rewardType 0). Level 14 gives the
             // grand prize (rewardType 2) with reward left at 0. Levels outside 1 to 14 also keep 0
             // coins.
-            long lld = GameController.Instance.CurrentLevel;
-            if(lld >= 1 && lld <= 14L) {
-                switch(lld - 1) {
+            long currentLevel = GameController.Instance.CurrentLevel;
+            if(currentLevel >= 1 && currentLevel <= 14L) {
+                switch(currentLevel - 1) {
                     case 0:
                         reward = 25;
                         break;
@@ -168,13 +168,13 @@ namespace Water.Flows.Views {
                 playerIdleDuration += Time.deltaTime;
 
                 if(playerIdleDuration > 10f) {
-                    Transform transform = buttonHint.transform;
+                    Transform buttonHintTransform = buttonHint.transform;
                     // Skips while a wiggle is still running so sequences never stack on the
                     // button.
-                    if(!DOTween.IsTweening(transform.transform)) {
+                    if(!DOTween.IsTweening(buttonHintTransform)) {
                         var sequence = DOTween.Sequence();
-                        sequence.Append(transform.DOPunchRotation(Vector3.forward * -10f, 0.1f, 10, 1f));
-                        sequence.Append(transform.DOPunchRotation(Vector3.forward * 10f, 0.1f, 10, 1f));
+                        sequence.Append(buttonHintTransform.DOPunchRotation(Vector3.forward * -10f, 0.1f, 10, 1f));
+                        sequence.Append(buttonHintTransform.DOPunchRotation(Vector3.forward * 10f, 0.1f, 10, 1f));
                         sequence.Play();
 
                         // After more than 10 s idle the button wiggles. Taking 3 s off means it
@@ -219,11 +219,11 @@ namespace Water.Flows.Views {
         /// next-level button once it is over.
         /// </summary>
         RectTransform DetermineResultButtons() {
-            int duration = 86400;
+            int dayInSeconds = 86400;
             // Seconds since the last level of this event was won, from the "timestamp" progress
             // set in ResultCoroutine. A level is unlocked for free only after 86400 seconds, one
             // day.
-            long timeStampNewEvent = DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond - Events.GetEvent(eventId).GetProgressLong("timestamp");
+            long elapsed = DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond - Events.GetEvent(eventId).GetProgressLong("timestamp");
             EventItem evt = Events.GetEvent(eventId);
             
             // At or past the event's target level there is no next level, so only the OK button is
@@ -236,7 +236,7 @@ namespace Water.Flows.Views {
                 
             buttonOk.gameObject.SetActive(false);
             
-            if(timeStampNewEvent < duration) {
+            if(elapsed < dayInSeconds) {
                 panelNextLevel.gameObject  .SetActive(true);
                 buttonNextLevel.gameObject .SetActive(false);
                 return panelNextLevel;
@@ -383,8 +383,8 @@ namespace Water.Flows.Views {
                 // Elapsed whole seconds since the last win's stamp; the stamp is Unix-style
                 // seconds from DateTime ticks, so it matches what ResultCoroutine writes. If a
                 // rewarded ad reset the stamp to 0, elapsed is huge and the wait counts as done.
-                long duration = DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond - evt.GetProgressLong("timestamp");
-                if(duration >= durationRequired) {
+                long elapsed = DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond - evt.GetProgressLong("timestamp");
+                if(elapsed >= durationRequired) {
                     panelNextLevel.gameObject.SetActive(false);
                     buttonNextLevel.gameObject.SetActive(true);
                 }
@@ -392,10 +392,10 @@ namespace Water.Flows.Views {
                 // Remaining seconds, clamped at zero so the display never goes negative. Example:
                 // 3725 s left gives 1 h, 2 m, 5 s and shows "01:02:05". Hours are not capped, so
                 // they keep two or more digits.
-                long tickInSec = Convert.ToInt64(Mathf.Max(0.0f, durationRequired - duration));
-                long numH = tickInSec / 3600;
-                long numM = tickInSec % 3600 / 60;
-                long numS = tickInSec % 60;
+                long secondsLeft = Convert.ToInt64(Mathf.Max(0.0f, durationRequired - elapsed));
+                long numH = secondsLeft / 3600;
+                long numM = secondsLeft % 3600 / 60;
+                long numS = secondsLeft % 60;
                 if(numH < 10L) {
                     sb.Append("0");
                 }
@@ -533,10 +533,10 @@ namespace Water.Flows.Views {
 
         public void NextLevel() {
             EventItem ev = Events.GetEvent(eventId);
-            int duration = 86400;
-            long timeStampNewEvent = DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond - ev.GetProgressLong("timestamp");
+            int dayInSeconds = 86400;
+            long elapsed = DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond - ev.GetProgressLong("timestamp");
 
-            if(timeStampNewEvent < duration) {
+            if(elapsed < dayInSeconds) {
                 // During the daily wait the next level costs a rewarded ad; without the ad nothing
                 // changes.
                 AppController.Instance.ShowRewardedAd(delegate {

@@ -98,12 +98,12 @@ namespace Water.Flows.Views
             // they pay nothing.
             rewardType = 0;
             reward = 0;
-            long i = GameController.Instance.CurrentLevel;
-            if (i >= 1 && i <= 10)
+            long currentLevel = GameController.Instance.CurrentLevel;
+            if (currentLevel >= 1 && currentLevel <= 10)
             {
                 // Switching on level minus one makes case 0 mean level 1. rewardType 1 means
                 // hints, so for example level 3 gives 2 hints and level 4 gives 30 coins.
-                switch (i - 1)
+                switch (currentLevel - 1)
                 {
                     case 0: rewardType = 1; reward = 1; break;
                     case 1: reward = 20; break;
