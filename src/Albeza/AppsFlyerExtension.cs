@@ -592,9 +592,9 @@ namespace Albeza
 			{
 				Debug.Log("AppsFlyer.trackRichEvent " + eventName);
 				StringBuilder logStr = new StringBuilder();
-				foreach (var d in p)
+				foreach (var pair in p)
 				{
-					logStr.AppendLine(d.Key + " = " + d.Value);
+					logStr.AppendLine(pair.Key + " = " + pair.Value);
 				}
 				// An event with no parameters logs only its name line.
 				if (logStr.Length > 0)
